@@ -5,7 +5,6 @@ using BepInEx.Logging;
 using BepInEx.Configuration;
 using UnityEngine;
 using HarmonyLib;
-using UnityEngine.Rendering;
 using GameNetcodeStuff;
 using Unity;
 using Unity.Netcode;
