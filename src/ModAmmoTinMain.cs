@@ -9,7 +9,6 @@ using GameNetcodeStuff;
 using Unity;
 using Unity.Netcode;
 using LethalLib.Modules;
-using BepInEx.Configuration;
 
 
 namespace LethalCompanyAmmoTin
