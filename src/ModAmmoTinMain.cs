@@ -102,7 +102,7 @@ namespace LethalCompanyAmmoTin
                 if (SpawnWeightOther != 0) Items.RegisterScrap(AmmoTinScrap, (SpawnWeightOther < 0) ? SpawnWeight : SpawnWeightOther, Levels.LevelTypes.Modded);
             }
 
-            bool ShowInShop = Config.Bind("1-Shop", "Ammo Tin In Shop", true, "Is it possible to buy the Ammo Tin from the shop.").Value; ;
+            bool ShowInShop = Config.Bind("1-Shop", "Ammo Tin In Shop", true, "Is it possible to buy the Ammo Tin from the shop.").Value;
             int Price = Config.Bind("1-Shop","Ammo Tin Price", 600, "Price of the Ammo Tin in the shop.").Value;
            
             if (ShowInShop)
@@ -187,7 +187,7 @@ namespace LethalCompanyAmmoTin
                 {
                     // With no local player, no network manager or a shutdown in progress, the
                     // original method runs even for the marker slot.
-                    if ((GameNetworkManager.Instance.localPlayerController == null || NetworkManager.Singleton == null || NetworkManager.Singleton.ShutdownInProgress))
+                    if (GameNetworkManager.Instance.localPlayerController == null || NetworkManager.Singleton == null || NetworkManager.Singleton.ShutdownInProgress)
                     {
                         return true;
                     }
